@@ -88,7 +88,7 @@ namespace UIApplication.Views
         private void CreateCheckbox()
         {
             ConfirmationCheckbox = new CustomCheckboxSmall(localization.EULAPage_AgreeCheckboxText, ref canvasRoot);
-            ConfirmationCheckbox.SetCheckboxPosition(XCoordinate: 104, YCoordinate: 465);
+            ConfirmationCheckbox.SetCheckboxPosition(X: 104, Y: 465);
             ConfirmationCheckbox.SetFont((FontFamily)FindResource("Poppins"));
             ConfirmationCheckbox.AddActionCallback(OnCheckboxUpdate);
         }

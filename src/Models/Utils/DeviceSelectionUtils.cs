@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using UIApplication.Models.CacheUtils;
 using UIApplication.Models.ConfigUtils;
 using UIApplication.Models.DownloadUtils;
 using UIApplication.Models.Utils;
@@ -70,14 +69,14 @@ namespace UIApplication.Models.Utils
                 appsData.Add(new AppData(
                     name: applicationInfo.name,
                     description: applicationInfo.description,
-                    descriptionLocalization: descriptionLocalization,
+                    localization: descriptionLocalization,
                     version: applicationInfo.version,
                     upgradeable: applicationInfo.upgradeable,
                     mandatory: applicationInfo.mandatory,
                     licenseType: applicationInfo.licenseType,
-                    checkSum: applicationInfo.hash,
+                    hash: applicationInfo.hash,
                     link: applicationInfo.link,
-                    silentInstallationPossible: applicationInfo.silentInstallationPossible,
+                    silentInstall: applicationInfo.silentInstallationPossible,
                     rebootRequired: applicationInfo.rebootRequired
                 ));
             }
