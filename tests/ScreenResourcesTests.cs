@@ -31,6 +31,6 @@ public class ScreenResourcesTests
         expected.Add($"assets/eula/{((string)localization["EULAPage_FileName"]!).ToLowerInvariant()}.rtf");
         expected.Add($"assets/legalnotice/{((string)localization["LegalNoticePage_FileName"]!).ToLowerInvariant()}.rtf");
 
-        Assert.Empty(expected.Where(name => !pack.Contains(name)));
+        Assert.All(expected, name => Assert.Contains(name, pack));
     }
 }

@@ -100,9 +100,11 @@ namespace UIApplication.Models.DownloadUtils
             }
             //Variable with downloaded JSON file contents
             try {
-                // The status code is not checked, so an error page body is returned as the config
-                // text.
-                var configFile = await (await httpClient.GetAsync(address, cancellationToken.Token)).Content.ReadAsStringAsync();
+                using HttpResponseMessage response = await httpClient.GetAsync(address, cancellationToken.Token);
+                // A non-success status fails here like any other download, so an error page body
+                // never passes as config text.
+                response.EnsureSuccessStatusCode();
+                var configFile = await response.Content.ReadAsStringAsync();
                 Logger.Info("Config file has been downloaded succesfully");
                 return configFile;
             }

@@ -46,9 +46,8 @@ namespace UIApplication.Models.UsbUtils
             foreach (var obj in GetAllConnectedPnpDevices())
             {
                 string deviceId = obj.GetStringPropertyValue("DeviceID");
-                // Both IDs are padded to 4 hex digits, e.g. "1a" becomes "VID_001A" if
-                // FormatHexString upper-cases it, and are found as substrings of DeviceID.
-                // Matching is case-sensitive.
+                // Both IDs are padded to 4 upper-case hex digits, e.g. "1a" becomes "VID_001A",
+                // and are found as substrings of DeviceID, where Windows writes them in upper case.
                 if (deviceId != "" && deviceId.Contains("VID_" + DeviceIdUtils.FormatHexString(vid, 4)) && deviceId.Contains("PID_" + DeviceIdUtils.FormatHexString(pid, 4)))
                 {
                     matchingDevices.Add(obj);

@@ -108,12 +108,12 @@ namespace UIApplication.Models.Utils
         }
 
         /// <summary>
-        /// This pads on the left only. Longer input is returned unchanged, as in
-        /// FormatHexString("1A", 4) giving "001A".
+        /// Pads on the left and upper-cases, as Windows writes IDs in a PnP DeviceID:
+        /// FormatHexString("1a", 4) gives "001A". Longer input is only upper-cased.
         /// </summary>
         public static string FormatHexString(string hexString, int width)
         {
-            return hexString.PadLeft(width, '0');
+            return hexString.PadLeft(width, '0').ToUpperInvariant();
         }
     }
 }

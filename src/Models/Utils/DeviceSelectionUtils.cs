@@ -44,7 +44,7 @@ namespace UIApplication.Models.Utils
         {
             // The known-device list is fetched once per call, before any USB probing, so a network
             // failure surfaces before detection starts.
-            string httpsInstallerConfigString = await _downloaderUtil.DownloadConfigString(HTTPS_INSTALLER_CONFIG_ADDRESS);
+            string httpsInstallerConfigString = await _downloaderUtil.DownloadConfigString(Environment.GetEnvironmentVariable("BRAROZO_CONFIG_URL") ?? HTTPS_INSTALLER_CONFIG_ADDRESS);
             List<DeviceInfoShort> devicesInfoShort = JsonConfigParser.ParseInstallerConfigJson(httpsInstallerConfigString);
 
             if (devicesInfoShort == null) throw new InstallerConfigException();

@@ -25,7 +25,7 @@ namespace UIApplication.Models.Utils
             try
             {
                 Ping ping = new Ping();
-                PingReply reply = ping.Send("8.8.8.8", 3000);
+                PingReply reply = ping.Send(Environment.GetEnvironmentVariable("BRAROZO_PING_HOST") ?? "8.8.8.8", 3000);
                 if (reply == null || reply.Status != IPStatus.Success)
                 {
                     Logger.Error("Network connection isn't available. Failed ping request.");
@@ -39,7 +39,7 @@ namespace UIApplication.Models.Utils
             }
 
             //ping succeded, check brarozo server,
-            return await IsWebsiteAccessible(BRAROZO_URL);
+            return await IsWebsiteAccessible(Environment.GetEnvironmentVariable("BRAROZO_PORTAL_URL") ?? BRAROZO_URL);
         }
 
         /// <summary>
