@@ -219,6 +219,9 @@ namespace UIApplication.Models.Installer{
             // Cancellation takes precedence over failure when picking the final installer state.
             if (State == InstallerState.Cancellation)
             {
+                // What this run installed is removed again before the run counts as cancelled.
+                State = InstallerState.Rollback;
+                StartRollback();
                 Logger.Debug($"Setting installer state as {State}");
                 State = InstallerState.Cancelled;
             }
