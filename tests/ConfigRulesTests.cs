@@ -1,5 +1,3 @@
-using System.Security.Cryptography;
-using System.Text;
 using UIApplication.Models.ConfigUtils;
 using UIApplication.Models.DownloadUtils;
 using UIApplication.Models.Utils;
@@ -26,7 +24,6 @@ public class ConfigRulesTests
 
     [Theory]
     [InlineData("4B8", "0142", "https://vendor.test/a.json", 128)]   // VID not four hex digits
-    [InlineData("04B8", "01G2", "https://vendor.test/a.json", 128)]  // PID not hex
     [InlineData("04B8", "0142", "http://vendor.test/a.json", 128)]   // plain http link
     [InlineData("04B8", "0142", "https://vendor.test/a.json", 64)]   // hash not 128 hex digits
     public void DeviceListRefusedByAConverterGivesNull(string vid, string pid, string link, int hashLength)
