@@ -43,6 +43,23 @@ public class InstallChainTests(VendorFixture vendor)
     }
 
     [Fact]
+    public void AbortingTheDownloadLeavesTheAppCancellingInsteadOfFailing()
+    {
+        var app = NewApp("Aborted Tool", vendor.Serve("aborted-tool.msi", "installer bytes"));
+        var chain = new Installer().PrepareExecution(app);
+        // As the cancel page does while the installer downloads.
+        app.PropertyChanged += (_, _) =>
+        {
+            if (app.InstallationState == InstallationState.Downloading) chain[1].Abort();
+        };
+
+        chain[0].Run();
+        chain[1].Run();
+
+        Assert.Equal(InstallationState.Cancelling, app.InstallationState);
+    }
+
+    [Fact]
     public void ValidInstallerAlreadyInPlaceIsNotDownloadedAgain()
     {
         byte[] content = "kept installer"u8.ToArray();

@@ -39,7 +39,10 @@ namespace UIApplication.Models.Installer
             catch (Exception e)
             {
                 Logger.Warn($"RunImpl has thrown an exception! Application {_app.Name} exception {e}");
-                _app.InstallationState = InstallationState.Failed;
+                // A step that fails because Abort stopped it is no failure: the app stays
+                // Cancelling, as InProgressState also treats an aborted command's result.
+                if (_app.InstallationState != InstallationState.Cancelling)
+                    _app.InstallationState = InstallationState.Failed;
             }
         }
         public void Abort()
