@@ -24,8 +24,9 @@ namespace UIApplication.Views.Utils
 
         public void PerformAction()
         {
-            // With no action set, triggering from keyboard navigation does nothing.
-            if (_action == null)
+            // With no action set, or while the button is disabled (as Next is until the agreement
+            // is ticked), triggering from keyboard navigation does nothing.
+            if (_action == null || !IsEnabled)
                 return;
 
             _action();
