@@ -75,7 +75,18 @@ class ProcessManager
 			}
 		};
 
-		process.Start();
+		try
+		{
+			process.Start();
+		}
+		catch
+		{
+			// The cleanup loop is stopped before the error goes on, or its thread would keep the
+			// application from exiting.
+			running = false;
+			cleanupThread.Join();
+			throw;
+		}
 		// Both streams are drained asynchronously before waiting; if the child fills a redirected
 		// pipe nobody reads, it blocks and the wait would run into the timeout.
 		Task<string> outputTask = process.StandardOutput.ReadToEndAsync();

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO.Compression;
+using System.Reflection;
 using UIApplication.Models.Utils;
 using Xunit;
 
@@ -42,6 +43,13 @@ public sealed class CommandTests : IDisposable
             zip.CreateEntry("readme.txt");
 
         Assert.Equal(-1, new InstallerUtils().Install(zipApp));
+
+        // Uninstalling a zip checks and runs the setup.exe inside it, not the archive.
+        File.Delete(zipApp.FilePath);
+        using (var zip = ZipFile.Open(zipApp.FilePath, ZipArchiveMode.Create))
+            zip.CreateEntry("bin/setup.exe");
+        Assert.Equal(-1, new InstallerUtils().UninstallZip(zipApp));
+        Assert.Equal(Path.Combine(zipApp.DirPath, "bin", "setup.exe"), zipApp.FilePath);
         Directory.Delete(exeApp.DirPath, true);
         Directory.Delete(zipApp.DirPath, true);
     }
@@ -56,8 +64,11 @@ public sealed class CommandTests : IDisposable
         Assert.Equal(0, installer.UninstallString($"\"{msiExec}\" /I{{6F9619FF-8B86-D011-B42D-00C04FC964FF}}"));
         Assert.Equal("/X{6F9619FF-8B86-D011-B42D-00C04FC964FF} /quiet /norestart", File.ReadAllText(Path.Combine(_folder, "args")).Trim());
 
-        // Unquoted: the first word is the command, the rest its arguments.
+        // Unquoted: the first word is the command, the rest its arguments, unless the path runs
+        // to an ".exe" across spaces.
         Assert.Equal(3, installer.UninstallString(exitWith + " 3"));
+        Directory.CreateDirectory(Path.Combine(_folder, "Tool Box"));
+        Assert.Equal(5, installer.UninstallString(Script("Tool Box/uninst.exe", "exit \"$1\"") + " 5"));
     }
 
     [Fact]
@@ -73,6 +84,12 @@ public sealed class CommandTests : IDisposable
 
         int pid = int.Parse(File.ReadAllText(pidFile));
         Assert.Throws<ArgumentException>(() => Process.GetProcessById(pid));
+
+        // A command that cannot start leaves no cleanup thread running behind it.
+        var missing = new ProcessManager(10);
+        Assert.ThrowsAny<Exception>(() => missing.RunCommandManaged(Path.Combine(_folder, "missing.exe"), ""));
+        var cleanup = (Thread)typeof(ProcessManager).GetField("cleanupThread", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(missing)!;
+        Assert.False(cleanup.IsAlive);
     }
 
     public void Dispose() => Directory.Delete(_folder, true);

@@ -71,7 +71,7 @@ public class DeviceSelectionTests(VendorFixture vendor)
     [Fact]
     public void DetectorMatchesConfigIdsInEitherCaseAndListsValidUsbDevices()
     {
-        var detector = new Detector(@"USB\VID_04B8&PID_01A2\5", @"USB\VID_046D&PID_C52B\1",
+        var detector = new Detector(@"USB\VID_04B8&PID_01A2\5", @"USB\VID_046D&PID_C52B\1", @"USB\VID_04B8&PID_0143\6&2A3B&0&1",
             @"USB\ROOT_HUB30\4&1", @"USB\VID_04B&PID_0001\2", @"ACPI\PNP0303\0");
 
         foreach (var (vid, pid) in new[] { ("04B8", "01A2"), ("04b8", "01a2") })
@@ -81,7 +81,8 @@ public class DeviceSelectionTests(VendorFixture vendor)
         }
         Assert.Empty(detector.GetDevices("04B8", "0142"));
 
-        Assert.Equal(new[] { ("04B8", "01A2"), ("046D", "C52B") },
+        // A composite device's instance path holds '&' too, after the PID.
+        Assert.Equal(new[] { ("04B8", "01A2"), ("046D", "C52B"), ("04B8", "0143") },
             detector.GetAllDevices().Select(device => (device.Vid, device.Pid)));
     }
 }

@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Security.Cryptography;
 using UIApplication.Models.Installer;
+using UIApplication.Models.PackagesUtils;
 using UIApplication.Models.Utils;
 using Xunit;
 
@@ -96,6 +97,25 @@ public class InstallChainTests(VendorFixture vendor)
         installer.State = InstallerState.Completed;
         Assert.Throws<InstallerStateException>(() => installer.State = InstallerState.Started);
         Assert.Equal(1, changes);
+    }
+
+    private sealed class Product(string? version) : IInstalledPackageObject
+    {
+        public string? GetStringPropertyValue(string property) => property == "Version" ? version : property + " " + version;
+    }
+
+    /// <summary>Feeds the WMI listing through the seam it keeps instead of a query.</summary>
+    private sealed class Products(params string?[] versions) : InstalledPackagesWMI
+    {
+        protected override List<IInstalledPackageObject> GetInstalledPackages(string query) =>
+            versions.Select(version => (IInstalledPackageObject)new Product(version)).ToList();
+    }
+
+    [Fact]
+    public void InstalledProductsWithoutANumericVersionAreListedWithAnUnknownVersion()
+    {
+        var packages = new Products("2.4.1", null, "7", "beta").GetAllInstalledPackages();
+        Assert.Equal(new[] { new Version(2, 4, 1), null, null, null }, packages.Select(package => package.Version));
     }
 
     [Fact]

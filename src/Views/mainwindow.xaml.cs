@@ -25,7 +25,8 @@ namespace UIApplication
         /// </summary>
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
-            Page currentPage = (Page)((Frame)_NavigationFrame).Content;
+            // Content stays null until the first navigation has completed.
+            Page? currentPage = (Page?)((Frame)_NavigationFrame).Content;
 
             switch (DetermineOnCloseBehavior(currentPage))
             {
@@ -45,12 +46,12 @@ namespace UIApplication
         }
 
         /// <summary>
-        /// Matches the exact type, so a subclass of a listed page, or any unlisted page, gets
-        /// Ignore and the window cannot be closed on it.
+        /// Matches the exact type, so a subclass of a listed page, any unlisted page, or no page yet,
+        /// gets Ignore and the window cannot be closed on it.
         /// </summary>
-        private OnCloseBehavior DetermineOnCloseBehavior(Page currentPage)
+        private OnCloseBehavior DetermineOnCloseBehavior(Page? currentPage)
         {
-            Type type = currentPage.GetType();
+            Type? type = currentPage?.GetType();
 
             // StartPage, EULAPage, LegalNoticePage, ConnectDevicePage
             if (type == typeof(StartPage)) return OnCloseBehavior.ShowCancelPage;

@@ -202,12 +202,18 @@ namespace UIApplication.Models.Installer{
                 lock (_currentStateLockObject) {
                     _currentState = state;
                 }
-                // After a cancellation the remaining steps are still visited but not run.
-                if (State != InstallerState.Cancellation)
+                // After a cancellation or a failed step the remaining steps are still visited but
+                // not run; a later step would otherwise try to move the app back from Failed.
+                if (State != InstallerState.Cancellation && app.InstallationState != InstallationState.Failed)
                 {
                     Logger.Trace($"Running {state} state of application {app.Name}");
                     state.Run();
                 }
+            }
+            // The finished application's last step is no longer aborted by a cancellation that
+            // comes before the next application starts.
+            lock (_currentStateLockObject) {
+                _currentState = null;
             }
             SetFinalAppState(app);
         }

@@ -18,9 +18,10 @@ namespace UIApplication.Models.PackagesUtils
         protected virtual List<IInstalledPackageObject> GetInstalledPackages(string query)
         {
             List<IInstalledPackageObject> installedPackages = new List<IInstalledPackageObject>();
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
+            using ManagementObjectCollection results = searcher.Get();
 
-            foreach (ManagementObject obj in searcher.Get().Cast<ManagementObject>())
+            foreach (ManagementObject obj in results.Cast<ManagementObject>())
             {
                 installedPackages.Add(new InstalledPackageObject(obj));
             }
@@ -41,9 +42,9 @@ namespace UIApplication.Models.PackagesUtils
 
                 if (!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(guid))
                 {
-                    // Version is parsed without a check; a null or non-numeric version throws and
-                    // aborts the whole mapping.
-                    mappedPackages.Add(new Package(name, new Version(version), "", installDate, guid));
+                    // A null, single-part or non-numeric version is kept as unknown, as the registry
+                    // listing does, so one such product does not abort the whole mapping.
+                    mappedPackages.Add(new Package(name, Version.TryParse(version, out Version? parsed) ? parsed : null, "", installDate, guid));
                 }
             }
 

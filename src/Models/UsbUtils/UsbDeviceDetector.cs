@@ -23,9 +23,10 @@ namespace UIApplication.Models.UsbUtils
         protected virtual List<IUSBDeviceObject> GetAllConnectedPnpDevices()
         {
             List<IUSBDeviceObject> pnpDevices = new List<IUSBDeviceObject>();
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity");
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity");
+            using ManagementObjectCollection results = searcher.Get();
 
-            foreach (ManagementObject obj in searcher.Get().Cast<ManagementObject>())
+            foreach (ManagementObject obj in results.Cast<ManagementObject>())
             {
                 pnpDevices.Add(new USBDeviceObject(obj));
             }

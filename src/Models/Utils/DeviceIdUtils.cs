@@ -66,8 +66,8 @@ namespace UIApplication.Models.Utils
         }
 
         /// <summary>
-        /// Example: "USB\VID_04B8&amp;PID_0142\5" gives "0142". The PID ends at '&amp;', then '\',
-        /// then the end of the string, which drops the trailing instance path.
+        /// Example: "USB\VID_04B8&amp;PID_0142\5" gives "0142". The PID ends at the first '&amp;' or
+        /// '\', else at the end of the string, which drops the trailing instance path.
         /// </summary>
         public static string ExtractPIDFromDeviceId(string deviceId)
         {
@@ -83,10 +83,11 @@ namespace UIApplication.Models.Utils
                 // Extract the substring that follows "PID_"
                 int startIndex = pidIndex + "PID_".Length;
                 int endIndex = deviceId.IndexOf('&', startIndex);
-                // If '&' is not found we fall back to the next '\'
-                if (endIndex < 0)
+                int delimiterIndex = deviceId.IndexOf('\\', startIndex);
+                // The next '\' ends the PID when no '&' comes before it, since the instance path
+                // after it may hold '&' as well
+                if (endIndex < 0 || (delimiterIndex >= 0 && delimiterIndex < endIndex))
                 {
-                    int delimiterIndex = deviceId.IndexOf('\\', startIndex);
                     endIndex = delimiterIndex;
                 }
 

@@ -1,4 +1,5 @@
 using UIApplication.Models.Installer;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
@@ -19,16 +20,88 @@ namespace UIApplication.Models.Utils
             "Lakeside"
         ];
 
+        // WinVerifyTrust with WINTRUST_ACTION_GENERIC_VERIFY_V2 checks the file's contents against
+        // its Authenticode signature.
+        private static readonly Guid _GenericVerifyV2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+        private const int _CertExpired = unchecked((int)0x800B0101); // CERT_E_EXPIRED
+
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, ref WinTrustData pWVTData);
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustFileInfo
+        {
+            public uint cbStruct;
+            public IntPtr pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustData
+        {
+            public uint cbStruct;
+            public IntPtr pPolicyCallbackData;
+            public IntPtr pSIPClientData;
+            public uint dwUIChoice;
+            public uint fdwRevocationChecks;
+            public uint dwUnionChoice;
+            public IntPtr pFile;
+            public uint dwStateAction;
+            public IntPtr hWVTStateData;
+            public IntPtr pwszURLReference;
+            public uint dwProvFlags;
+            public uint dwUIContext;
+            public IntPtr pSignatureSettings;
+        }
+
         /// <summary>
-        /// Accepts the file only if its Authenticode certificate builds a chain valid for code
-        /// signing and the subject carries both an allowed CN and an allowed L; any exception,
-        /// including an unsigned file, yields false.
+        /// Runs WinVerifyTrust on the file without UI and without revocation checks, which the
+        /// chain below does; returns its result, 0 when the signature matches the contents.
+        /// </summary>
+        private static int VerifyFileTrust(string filePath)
+        {
+            IntPtr path = Marshal.StringToHGlobalUni(filePath);
+            IntPtr fileInfo = Marshal.AllocHGlobal(Marshal.SizeOf<WinTrustFileInfo>());
+            try
+            {
+                Marshal.StructureToPtr(new WinTrustFileInfo { cbStruct = (uint)Marshal.SizeOf<WinTrustFileInfo>(), pcwszFilePath = path }, fileInfo, false);
+                WinTrustData data = new WinTrustData
+                {
+                    cbStruct = (uint)Marshal.SizeOf<WinTrustData>(),
+                    dwUIChoice = 2,       // WTD_UI_NONE
+                    dwUnionChoice = 1,    // WTD_CHOICE_FILE
+                    pFile = fileInfo,
+                    dwProvFlags = 0x10    // WTD_REVOCATION_CHECK_NONE
+                };
+                return WinVerifyTrust(IntPtr.Zero, _GenericVerifyV2, ref data);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(fileInfo);
+                Marshal.FreeHGlobal(path);
+            }
+        }
+
+        /// <summary>
+        /// Accepts the file only if its Authenticode signature matches its contents, its certificate
+        /// builds a chain valid for code signing and the subject carries both an allowed CN and an
+        /// allowed L; any exception, including an unsigned file, yields false.
         /// </summary>
         public static bool CheckSignature(AppData app)
         {
             Logger.Debug($"Trying to verify signature for application [{app.Name}] installer...");
             try
             {
+                // Reading the certificate alone does not show that the file is unchanged since
+                // signing. An expired certificate is left to the chain policy below.
+                int trust = VerifyFileTrust(app.FilePath);
+                if (trust != 0 && trust != _CertExpired)
+                {
+                    Logger.Error($"Application [{app.Name}] signature does not match the file (0x{trust:X8}).");
+                    return false;
+                }
+
                 X509Certificate cert = X509Certificate.CreateFromSignedFile(app.FilePath);
                 using X509Certificate2 signingCert = new X509Certificate2(cert);
                 using X509Chain chain = new X509Chain();
@@ -53,14 +126,17 @@ namespace UIApplication.Models.Utils
                     return false;
                 }
 
-                string subject = signingCert.Subject;
+                // One "CN=value" or "L=value" entry per attribute of the subject, so an allowed text
+                // inside another attribute or a longer name does not match.
+                List<string> subject = signingCert.SubjectName.EnumerateRelativeDistinguishedNames()
+                    .Select(rdn => rdn.GetSingleElementType().FriendlyName + "=" + rdn.GetSingleElementValue())
+                    .ToList();
                 bool validName = false;
                 bool validLocation = false;
 
                 foreach (string name in _ValidSubjectName)
                 {
-                    // Matching is a substring test on the whole subject, so "CN=Northwind Ltd"
-                    // also matches a longer name that begins with it; the test is case-sensitive.
+                    // The whole attribute must equal the allowed value; the test is case-sensitive.
                     string subjectName = _SubjectNamePrefix + "=" + name;
                     if (subject.Contains(subjectName))
                     {

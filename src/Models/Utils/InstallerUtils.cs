@@ -130,6 +130,21 @@ namespace UIApplication.Models.Utils
         public int UninstallZip(AppData app)
         {
             Logger.Debug("UnInstalling ZIP package for application " + app.Name);
+            // The archive carries no signature of its own; as on install, its setup.exe is
+            // extracted and run, and FilePath then refers to it.
+            try
+            {
+                _fsUtils.DeleteSubdirectories(app.DirPath);
+                _fsUtils.DeleteAllFilesExcept(app.DirPath, Path.GetFileName(app.FilePath));
+                ZipFile.ExtractToDirectory(app.FilePath, app.DirPath);
+                // First throws when the archive holds no setup.exe, which also gives -1.
+                app.FilePath = _fsUtils.FindFiles(app.DirPath, "setup.exe").First();
+            }
+            catch (Exception e)
+            {
+                Logger.Warn($"Extraction of ZIP package for application {app.Name} has failed with {e}");
+                return -1;
+            }
             return UninstallExe(app);
         }
 
@@ -151,6 +166,13 @@ namespace UIApplication.Models.Utils
             else
             {
                 var parts = uninstallString.Split(new char[] { ' ' }, 2);
+                // An unquoted program path may hold spaces, so it runs to its ".exe" where it has
+                // one, and to the first space otherwise.
+                int exeEnd = uninstallString.IndexOf(".exe", StringComparison.OrdinalIgnoreCase) + ".exe".Length;
+                if (exeEnd >= ".exe".Length)
+                {
+                    parts = new[] { uninstallString.Substring(0, exeEnd), uninstallString.Substring(exeEnd) };
+                }
                 exe = parts[0].Trim();
                 args = parts.Length > 1 ? parts[1].Trim() : "";
             }
