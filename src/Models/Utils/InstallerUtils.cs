@@ -168,9 +168,10 @@ namespace UIApplication.Models.Utils
                 var parts = uninstallString.Split(new char[] { ' ' }, 2);
                 // An unquoted program path may hold spaces, so it runs to its ".exe" where it has
                 // one, and to the first space otherwise.
-                int exeEnd = uninstallString.IndexOf(".exe", StringComparison.OrdinalIgnoreCase) + ".exe".Length;
-                if (exeEnd >= ".exe".Length)
+                int exeIndex = uninstallString.IndexOf(".exe", StringComparison.OrdinalIgnoreCase);
+                if (exeIndex >= 0)
                 {
+                    int exeEnd = exeIndex + ".exe".Length;
                     parts = new[] { uninstallString.Substring(0, exeEnd), uninstallString.Substring(exeEnd) };
                 }
                 exe = parts[0].Trim();
