@@ -10,10 +10,10 @@ public class WizardChoicesTests
     {
         var localization = InstallChainTests.NewApp("Viewer").Localization;
 
-        Assert.Equal("Viewer zum Scannen", localization.Get(LocalizationConverter.CovertLanguage("de")));
-        Assert.Equal("Viewer zum Scannen", localization.Get(LocalizationConverter.CovertLanguage("DE")));
-        Assert.Equal("Viewer for scanning", localization.Get(LocalizationConverter.CovertLanguage("fr")));
-        Assert.Equal("Viewer for scanning", localization.Get(LocalizationConverter.CovertLanguage("xx")));
+        Assert.Equal("Viewer zum Scannen", localization.Get(LocalizationConverter.ConvertLanguage("de")));
+        Assert.Equal("Viewer zum Scannen", localization.Get(LocalizationConverter.ConvertLanguage("DE")));
+        Assert.Equal("Viewer for scanning", localization.Get(LocalizationConverter.ConvertLanguage("fr")));
+        Assert.Equal("Viewer for scanning", localization.Get(LocalizationConverter.ConvertLanguage("xx")));
     }
 
     private sealed class Item(string name, List<string> log) : Views.Utils.Tabbable
@@ -30,7 +30,7 @@ public class WizardChoicesTests
         var navigator = new Views.Utils.KeyboardNavigator(new Item("placeholder", log));
         foreach (var name in new[] { "a", "b", "c" }) navigator.AddItem(new Item(name, log));
 
-        navigator.Previos();               // a -> c, wrapping before the first
+        navigator.Previous();              // a -> c, wrapping before the first
         navigator.Action();
         navigator.Next();                  // c -> a, wrapping past the last
         navigator.Next();                  // a -> b

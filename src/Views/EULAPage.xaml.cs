@@ -58,7 +58,7 @@ namespace UIApplication.Views
                 // Only Shift alone moves backwards; Shift with any other modifier moves forwards.
                 if (Keyboard.Modifiers == ModifierKeys.Shift)
                 {
-                    _KeyboardNavigator.Previos();
+                    _KeyboardNavigator.Previous();
                 }
                 else
                 {

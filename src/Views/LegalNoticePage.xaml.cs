@@ -53,7 +53,7 @@ namespace UIApplication.Views
                 {
                     // Handle Shift + Tab press
 
-                    _KeyboardNavigator.Previos();
+                    _KeyboardNavigator.Previous();
                 }
                 else
                 {

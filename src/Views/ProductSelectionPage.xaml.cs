@@ -82,7 +82,7 @@ public partial class ProductSelectionPage : Page
             // forwards.
             if (Keyboard.Modifiers == ModifierKeys.Shift)
             {
-                _KeyboardNavigator.Previos();
+                _KeyboardNavigator.Previous();
             }
             else
             {
@@ -104,7 +104,7 @@ public partial class ProductSelectionPage : Page
         Logger.Trace($"Initializing product list for device {deviceName}:");
         if (deviceName == null) throw new DeviceNotFoundException();
 
-        var currentLanaguage = LocalizationConverter.CovertLanguage(Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName);
+        var currentLanguage = LocalizationConverter.ConvertLanguage(Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName);
 
         foreach (var app in appsData)
         {
@@ -119,7 +119,7 @@ public partial class ProductSelectionPage : Page
                 installedVersion = installedPackage.Version;
             }
 
-            AddProductOption(app.Name, app.Localization.Get(currentLanaguage), app.Mandatory, app.LicenseType, app.Version, installedVersion);
+            AddProductOption(app.Name, app.Localization.Get(currentLanguage), app.Mandatory, app.LicenseType, app.Version, installedVersion);
         }
 
     }

@@ -2,7 +2,7 @@ namespace UIApplication.Models.Utils
 {
     public static class LocalizationConverter
     {
-        public static CurrentLanguage CovertLanguage(string languageCode)
+        public static CurrentLanguage ConvertLanguage(string languageCode)
         {
             // Only all-lowercase or all-uppercase codes match. Mixed case such as "Cs", or a
             // regional tag such as "pt-BR", falls through to Default.

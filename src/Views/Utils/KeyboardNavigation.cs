@@ -64,7 +64,7 @@ namespace UIApplication.Views.Utils
             Items[Index].FocusObject();
         }
 
-        public void Previos()
+        public void Previous()
         {
             if (Items.Count == 0)
             {
@@ -84,7 +84,7 @@ namespace UIApplication.Views.Utils
         }
 
         /// <summary>
-        /// Acts on the item at the current index even when Next or Previos have never been called;
+        /// Acts on the item at the current index even when Next or Previous have never been called;
         /// does nothing with no items.
         /// </summary>
         public void Action()
