@@ -103,7 +103,7 @@ internal class JsonConfigParser
         }
         catch (BRAROZOJsonException e)
         {
-            Logger.Error($"Deserialization of installer config file failed with code: {e._code}");
+            Logger.Error($"Deserialization of installer config file failed with code: {e.Code}");
             return null;
         }
     }
@@ -121,7 +121,7 @@ internal class JsonConfigParser
         }
         catch (BRAROZOJsonException e)
         {
-            Logger.Error($"Deserialization of device config file failed with code: {e._code}");
+            Logger.Error($"Deserialization of device config file failed with code: {e.Code}");
             return null;
         }
     }

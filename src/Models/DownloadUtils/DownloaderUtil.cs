@@ -40,7 +40,7 @@ namespace UIApplication.Models.DownloadUtils
         /// Once cancelled the token stays cancelled, so every later request of this instance fails
         /// at once.
         /// </summary>
-        private CancellationTokenSource cancellationToken = new();
+        private CancellationTokenSource cancellationTokenSource = new();
         private FSUtils fsUtils = new();
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace UIApplication.Models.DownloadUtils
             }
             //Variable with downloaded JSON file contents
             try {
-                using HttpResponseMessage response = await httpClient.GetAsync(address, cancellationToken.Token);
+                using HttpResponseMessage response = await httpClient.GetAsync(address, cancellationTokenSource.Token);
                 // A non-success status fails here like any other download, so an error page body
                 // never passes as config text.
                 response.EnsureSuccessStatusCode();
@@ -140,7 +140,7 @@ namespace UIApplication.Models.DownloadUtils
         public async Task<string> CheckOnlineFileName(string url, string directory) {
             string path = "";
             try {
-                using HttpResponseMessage response = await httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, cancellationToken.Token);
+                using HttpResponseMessage response = await httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, cancellationTokenSource.Token);
                 // The last path segment becomes the file name, for example "/apps/setup.exe" gives
                 // "setup.exe".
                 path = Path.Combine(directory, response.RequestMessage.RequestUri.Segments.Last());
@@ -160,7 +160,7 @@ namespace UIApplication.Models.DownloadUtils
         public async Task DownloadFile(string url, string path) {
             Logger.Trace("Trying to download file from url: [" + url + "]");
             try {
-                using HttpResponseMessage response = await httpClient.GetAsync(url, HttpCompletionOption.ResponseContentRead, cancellationToken.Token);
+                using HttpResponseMessage response = await httpClient.GetAsync(url, HttpCompletionOption.ResponseContentRead, cancellationTokenSource.Token);
                 Logger.Trace($"Download file GetAsync response code : {response.StatusCode} {response.ReasonPhrase}");
                 // Rejects non-success responses before anything is written to disk.
                 response.EnsureSuccessStatusCode();
@@ -195,7 +195,7 @@ namespace UIApplication.Models.DownloadUtils
         /// Stops all ongoing connections of the Downloader class.
         /// </summary>
         public void AbortConnections() {
-            cancellationToken.Cancel();
+            cancellationTokenSource.Cancel();
         }
     }
 }

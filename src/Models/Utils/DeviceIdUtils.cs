@@ -57,7 +57,7 @@ namespace UIApplication.Models.Utils
                 }
             }
 
-            if (!IsValidPID(vid))
+            if (!IsValidVID(vid))
             {
                 vid = "";
             }

@@ -20,8 +20,8 @@ namespace UIApplication.Models.Utils
             }
             catch (BRAROZOExceptions ex)
             {
-                Logger.Trace($"Action excecution caused an exception of code {ex._code}");
-                errorCode = ex._code;
+                Logger.Trace($"Action excecution caused an exception of code {ex.Code}");
+                errorCode = ex.Code;
             }
             catch (Exception e)
             {
@@ -50,8 +50,8 @@ namespace UIApplication.Models.Utils
             }
             catch (BRAROZOExceptions ex)
             {
-				Logger.Trace($"Action excecution caused an exception of code {ex._code}");
-                errorCode = ex._code;
+				Logger.Trace($"Action excecution caused an exception of code {ex.Code}");
+                errorCode = ex.Code;
             }
             catch (Exception e) 
             {
@@ -82,8 +82,8 @@ namespace UIApplication.Models.Utils
             }
             catch (BRAROZOExceptions ex)
             {
-				Logger.Trace($"Action excecution caused an exception of code {ex._code}");
-                errorCode = ex._code;
+				Logger.Trace($"Action excecution caused an exception of code {ex.Code}");
+                errorCode = ex.Code;
             }
             catch (Exception e)
             {
