@@ -28,7 +28,7 @@ class ProcessManager
 		string lpCurrentDirectory,
 		ref STARTUPINFO lpStartupInfo,
 		out PROCESS_INFORMATION lpProcessInformation);
-	private int timeoutSeconds; // Timeout დამატება
+	private int timeoutSeconds;
 	/// <summary>
 	/// activeProcesses holds PIDs still running; RemoveExitedProcesses moves a PID to
 	/// inactiveProcesses once it is gone, so a later child can still be matched to a parent that

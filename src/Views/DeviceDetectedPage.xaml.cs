@@ -25,7 +25,7 @@ public partial class DeviceDetectedPage : Page
 		// Without a name the heading keeps whatever text the XAML gives it.
 		if (deviceName != null)
 		{
-			main_text_device_name.Text = deviceName ?? "";
+			main_text_device_name.Text = deviceName;
 		}
 	}
 

@@ -84,10 +84,9 @@ namespace UIApplication.Views
         /// <returns>True if the installation has been completed, cancelled or failed, false otherwise.</returns>
         private bool InstallationDone()
         {
-            bool done = _installer.State == InstallerState.Completed ||
+            return _installer.State == InstallerState.Completed ||
                 _installer.State == InstallerState.Cancelled ||
                 _installer.State == InstallerState.Failed;
-            return done;
         }
 
         /// <summary>

@@ -128,7 +128,7 @@ public partial class ProductSelectionPage : Page
     {
         var newProduct = new CustomCheckboxLarge(name, description, ref canvasRoot, version, installedVersion, licenseType, isMandatory);
 
-        int itemCount = ProductOptions.Count();
+        int itemCount = ProductOptions.Count;
         int posX = 104;
         // Rows are 65 px apart from y 120, so the third option (itemCount 2) sits at x 104, y 250.
         int posY = 120 + (itemCount * 65);
@@ -156,7 +156,7 @@ public partial class ProductSelectionPage : Page
             }
         }
         // This label text must stay the same as the one built in LocalizeStrings.
-        next.Content = $"{localization.Button_Install} ({SelectedNumber.ToString()} {localization.Button_Selected})";
+        next.Content = $"{localization.Button_Install} ({SelectedNumber} {localization.Button_Selected})";
     }
 
 
@@ -193,7 +193,7 @@ public partial class ProductSelectionPage : Page
         cancel.Content = localization.Button_Cancel; 
         back.Content = localization.Button_Back; 
 
-        next.Content = $"{localization.Button_Install} ({SelectedNumber.ToString()} {localization.Button_Selected})";
+        next.Content = $"{localization.Button_Install} ({SelectedNumber} {localization.Button_Selected})";
     }
 
     private void BindCallbacks()

@@ -1,4 +1,3 @@
-using NLog.Fluent;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -26,14 +25,14 @@ namespace UIApplication
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
             // Content stays null until the first navigation has completed.
-            Page? currentPage = (Page?)((Frame)_NavigationFrame).Content;
+            Page? currentPage = (Page?)_NavigationFrame.Content;
 
             switch (DetermineOnCloseBehavior(currentPage))
             {
                 case (OnCloseBehavior.ShowCancelPage):
                     // Navigate only starts the navigation, so Content is still the current page
                     // here.
-                    _NavigationFrame.Navigate(new CancelPage(((Page)((Frame)_NavigationFrame).Content)));
+                    _NavigationFrame.Navigate(new CancelPage((Page)_NavigationFrame.Content));
                     e.Cancel = true;
                     return;
                 case OnCloseBehavior.CloseWindow:

@@ -1,5 +1,3 @@
-using System.Data;
-using System.Security;
 using NLog;
 using UIApplication.Models.Utils;
 using UIApplication.Models.DownloadUtils;

@@ -104,13 +104,8 @@ namespace UIApplication.Models.PackagesUtils
         /// </summary>
         public Package? GetPackageByName(string name)
         {
-            var package = GetAllInstalledPackages()
+            return GetAllInstalledPackages()
             .FirstOrDefault(package => package.Name == name);
-
-            if (package == null)
-                return null;
-
-            return package;
         }
     }
 }

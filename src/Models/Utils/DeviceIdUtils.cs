@@ -15,8 +15,7 @@ namespace UIApplication.Models.Utils
             if ((id == null) || (id.Trim().Length < 1))
                 return false;
 
-            ushort n = 0;
-            return id.Length == 4 && UInt16.TryParse(id, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out n);
+            return id.Length == 4 && UInt16.TryParse(id, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out _);
         }
 
         public static bool IsValidPID(string pid)

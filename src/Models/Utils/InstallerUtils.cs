@@ -293,9 +293,7 @@ namespace UIApplication.Models.Utils
 
         public Package? FindInstalled(AppData app)
         {
-            Package? appPackage;
-            appPackage = _installedPackages.GetPackageByName(app.Name);
-            return appPackage;
+            return _installedPackages.GetPackageByName(app.Name);
         }
 
         /// <summary>

@@ -56,7 +56,7 @@ namespace UIApplication.Views.Utils
             _UnfocusTarget!.FocusObject();
 
             // Wraps past the last item back to the first.
-            if (++Index >= Items.Count())
+            if (++Index >= Items.Count)
             {
                 Index = 0;
             }
@@ -77,7 +77,7 @@ namespace UIApplication.Views.Utils
             // Wraps before the first item to the last.
             if (--Index < 0)
             {
-                Index = Items.Count()-1;
+                Index = Items.Count-1;
             }
 
             Items[Index].FocusObject();

@@ -42,7 +42,7 @@ namespace UIApplication.Views.Utils
             appData = app;
             // The subscription is never removed, so the AppData keeps this control reachable for
             // as long as the AppData itself lives.
-            appData.PropertyChanged += AppData_StateChanged; ;
+            appData.PropertyChanged += AppData_StateChanged;
         }
 
         public void SetFont(FontFamily font)
